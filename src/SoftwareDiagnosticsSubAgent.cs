@@ -56,7 +56,7 @@ namespace Torritix.SupportAssist.Client.Agent.SoftwareDiags
         /// <summary>
         /// Holds the framework agent instance
         /// </summary>
-        private Agent _agent { get; set; }
+        private Torritix.Client.Framework.Agent.Agent _agent { get; set; }
 
         /// <summary>
         /// Holds agent wrapper instance
