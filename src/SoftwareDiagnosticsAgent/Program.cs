@@ -20,7 +20,7 @@ namespace Torritix.SupportAssist.Client.Agent.SoftwareDiags
         /// </summary>
         public static void Main(string[] args)
         {
-            string appGuid = ((GuidAttribute)Assembly.GetExecutingAssembly().GetCustomAttributes(typeof(GuidAttribute), false).GetValue(0)).Value.ToString();
+            string appGuid = ((GuidAttribute)Assembly.GetExecutingAssembly().GetCustomAttributes(typeof(GuidAttribute), false)[0]).Value;
             if (SystemUtility.IsFirstInstance(appGuid))
             {
                 InitializeAgent();
