@@ -145,7 +145,7 @@ namespace Torritix.SupportAssist.Client.Agent.SoftwareDiags
             }
             catch (Exception ex)
             {
-                logger.Error("Error occured while disposing Agent" + ex.Message.ToString());
+                logger.Error("Error occured while disposing Agent" + ex.Message);
             }
         }
 
